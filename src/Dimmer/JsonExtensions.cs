@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Windows;
+
+namespace Dimmer
+{
+    // https://stackoverflow.com/questions/4580397/json-formatter-in-c
+    // https://stackoverflow.com/questions/2661763/how-to-construct-a-manual-json-object-out-of-a-c-sharp-object
+    static class JsonExtensions
+    {
+        public static string PrettifyJson(this object value)
+        {
+            return PrettifyJson(value, "  "); // 2 spaces for Json
+        }
+
+        /// <summary>
+        /// Works on compact JSON such as JavaScriptSerializer output, and whitespace already
+        /// present is copied through. With two spaces, {"a":[2]} becomes "{", then "  "a":[", then
+        /// "    2", then "  ]", then "}".
+        /// </summary>
+        public static string PrettifyJson(this object value, string indentString)
+        {
+            try
+            {
+                int indentation = 0;
+                int quoteCount = 0;
+                // string.Concat enumerates this lazy chain once, passing each character through
+                // every step before the next. So quoteCount and indentation count only earlier
+                // characters, and a comma breaks the line only after an even number of quotes.
+                var result =
+                    value
+                        .ToString()
+                        .Select(ch => new { ch, quotes = ch == '"' ? quoteCount++ : quoteCount })
+                        .Select(t => new
+                        {
+                            t,
+                            lineBreak = t.ch == ',' && t.quotes % 2 == 0 ? t.ch + Environment.NewLine + string.Concat(Enumerable.Repeat(indentString, indentation)) : null
+                        })
+                        .Select(t => new
+                        {
+                            t,
+                            openChar = (t.t.ch == '{' || t.t.ch == '[') ? t.t.ch + Environment.NewLine + string.Concat(Enumerable.Repeat(indentString, ++indentation)) : t.t.ch.ToString()
+                        })
+                        .Select(t => new
+                        {
+                            t,
+                            closeChar = (t.t.t.ch == '}' || t.t.t.ch == ']') ? Environment.NewLine.ToString() + string.Concat(Enumerable.Repeat(indentString, --indentation)) + t.t.t.ch : t.t.t.ch.ToString()
+                        })
+                        .Select(t => t.t.t.lineBreak == null ? (t.t.openChar.Length > 1 ? t.t.openChar : t.closeChar) : t.t.t.lineBreak);
+
+                return string.Concat(result);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("JE(PJ)\n\n" + ex.Message + App.DevMsgLine, "Dimmer");
+                // On failure the unformatted text is returned.
+                return value.ToString();
+            }
+        }
+    }
+}
