@@ -12,6 +12,7 @@ namespace IWshRuntimeLibrary
     /// </summary>
     [ComImportAttribute()]
     [GuidAttribute("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
+    [InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifierAttribute()]
     [DefaultMemberAttribute("FullName")]
     public interface IWshShortcut
