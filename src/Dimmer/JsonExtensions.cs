@@ -28,25 +28,12 @@ namespace Dimmer
                 // every step before the next. So quoteCount and indentation count only earlier
                 // characters, and a comma breaks the line only after an even number of quotes.
                 var result =
-                    value
-                        .ToString()
-                        .Select(ch => new { ch, quotes = ch == '"' ? quoteCount++ : quoteCount })
-                        .Select(t => new
-                        {
-                            t,
-                            lineBreak = t.ch == ',' && t.quotes % 2 == 0 ? t.ch + Environment.NewLine + string.Concat(Enumerable.Repeat(indentString, indentation)) : null
-                        })
-                        .Select(t => new
-                        {
-                            t,
-                            openChar = (t.t.ch == '{' || t.t.ch == '[') ? t.t.ch + Environment.NewLine + string.Concat(Enumerable.Repeat(indentString, ++indentation)) : t.t.ch.ToString()
-                        })
-                        .Select(t => new
-                        {
-                            t,
-                            closeChar = (t.t.t.ch == '}' || t.t.t.ch == ']') ? Environment.NewLine.ToString() + string.Concat(Enumerable.Repeat(indentString, --indentation)) + t.t.t.ch : t.t.t.ch.ToString()
-                        })
-                        .Select(t => t.t.t.lineBreak == null ? (t.t.openChar.Length > 1 ? t.t.openChar : t.closeChar) : t.t.t.lineBreak);
+                    from ch in value.ToString()
+                    let quotes = ch == '"' ? quoteCount++ : quoteCount
+                    let lineBreak = ch == ',' && quotes % 2 == 0 ? ch + Environment.NewLine + string.Concat(Enumerable.Repeat(indentString, indentation)) : null
+                    let openChar = (ch == '{' || ch == '[') ? ch + Environment.NewLine + string.Concat(Enumerable.Repeat(indentString, ++indentation)) : ch.ToString()
+                    let closeChar = (ch == '}' || ch == ']') ? Environment.NewLine + string.Concat(Enumerable.Repeat(indentString, --indentation)) + ch : ch.ToString()
+                    select lineBreak == null ? (openChar.Length > 1 ? openChar : closeChar) : lineBreak;
 
                 return string.Concat(result);
             }
