@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
-using ME = System.Windows.Media;
-using HA = System.Windows.HorizontalAlignment;
 using Forms = System.Windows.Forms;
 
 namespace Dimmer
@@ -80,7 +78,7 @@ namespace Dimmer
                             WindowStyle = WindowStyle.None,
                             ResizeMode = ResizeMode.NoResize,
                             AllowsTransparency = true,
-                            Background = ME.Brushes.Transparent
+                            Background = Brushes.Transparent
                         };
                         // No Text is set here, so the block stays empty until something fills it.
                         TextBlock txb = new TextBlock
@@ -92,11 +90,11 @@ namespace Dimmer
                             LineStackingStrategy = LineStackingStrategy.BlockLineHeight,
                             Width = 80,
                             Height = 120,
-                            HorizontalAlignment = HA.Left,
+                            HorizontalAlignment = HorizontalAlignment.Left,
                             VerticalAlignment = VerticalAlignment.Top,
                             FontSize = 128,
                             FontWeight = FontWeights.Bold,
-                            Foreground = new SolidColorBrush(ME.Color.FromArgb(255, 255, 255, 255))
+                            Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255))
                         };
                         window.Content = txb;
                         // Show must come first because the handle read below is zero until the
