@@ -105,7 +105,7 @@ namespace Dimmer
                         WindowInteropHelper helper = new WindowInteropHelper(window);
                         helper.Owner = GetDesktopWindow();
 
-                        IntPtr wHandle = new WindowInteropHelper(window).Handle;
+                        IntPtr wHandle = helper.Handle;
                         // Adds the layered and transparent flags to the existing extended styles,
                         // so mouse input passes through the overlay to the windows beneath.
                         SetWindowLong(wHandle, GWL_EXSTYLE, (IntPtr)(GetWindowLong(wHandle, GWL_EXSTYLE) | WS_EX_LAYERED | WS_EX_TRANSPARENT));
