@@ -28,8 +28,7 @@ namespace Dimmer
                 return intValue;
 
             // try parse just in case
-            bool b = int.TryParse(value.ToString(), out intValue);
-            if (!b)
+            if (!int.TryParse(value.ToString(), out intValue))
                 return intValue;
 
             // Reached only when the text parses, so this gives the parsed value.
