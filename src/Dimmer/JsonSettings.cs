@@ -5,7 +5,6 @@ using System.Text;
 using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Forms;
-using JE = Dimmer.JsonExtensions;
 
 namespace Dimmer
 {
